@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace symphony
+{
+    public partial class symphony : BLL.BllDisposable
+    {
+
+    }
+}
