@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
-//Need to add reference to Oracle dll.
 using Oracle.ManagedDataAccess.Client;
 using System.Data;
 using System.Reflection;

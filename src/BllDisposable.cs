@@ -1,0 +1,11 @@
+using System;
+
+namespace BLL
+{
+    public class BllDisposable : IDisposable
+    {
+        public void Dispose()
+        {
+        }
+    }
+}
