@@ -93,15 +93,15 @@ namespace symphony
                 }
                 //Add an extension to the name.
                 lcFilename = string.Empty;
-                lcFilename = lcFilepath + "\\" + "subscriber" + "_" + loLdcommon.gcUserid.Trim() + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt";
+                lcFilename = Path.Combine(lcFilepath, "subscriber" + "_" + loLdcommon.gcUserid.Trim() + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt");
 
                 loDatatable = new DataTable();
                 //--Client entire or with certain name filter--------
-                lcCommandLineComment = lcCommandLineComment + "Export ClientQG";
+                lcCommandLineComment = lcCommandLineComment + "/* Export ClientQG */";
                 if (tnOnlymodified == 1)
                 {
-                    lcCommandLineComment = lcCommandLineComment + "/Modified";
-                    lcCommandLineComment = lcCommandLineComment + " select qgs.name CODE, make_rule_001 FIELD1, make_rule_002 FIELD2, '01' type, '003' subtype, ";
+                    lcCommandLineComment = lcCommandLineComment + "/* Modified */";
+                    lcCommandLineComment = lcCommandLineComment + " select qgs.name CODE, make_rule_001 FIELD1, make_rule_002 FIELD2, '01' as type, '003' subtype, ";
                     lcCommandLineComment = lcCommandLineComment + " '' name_first, ";
                     lcCommandLineComment = lcCommandLineComment + " '' name_mi, ";
                     lcCommandLineComment = lcCommandLineComment + " '' name_last, ";
@@ -132,7 +132,7 @@ namespace symphony
                     {
                         lcCommandLineComment = lcCommandLineComment + " upper(qgs.name) || '" + tcFirmfilter.Replace(@"'", "''") + "' org_name ";
                     }
-                    lcCommandLineComment = lcCommandLineComment + " from(select cast(c.name as varchar(130)) groupx from spechead b cross join client c where b.uniquehead = c.cspechead and b.childgift = 0 and b.subslookup = 1) qgs ";
+                    lcCommandLineComment = lcCommandLineComment + " from(select cast(c.name as varchar(130)) groupx, c.name, c.weburl, c.personexternal from spechead b cross join client c where b.uniquehead = c.cspechead and b.childgift = 0 and b.subslookup = 1) qgs ";
                     lcCommandLineComment = lcCommandLineComment + " join client adde on(qgs.groupx = adde.name) ";
                     lcCommandLineComment = lcCommandLineComment + " left join retailqg on(qgs.name = retailqg.code) ";
                     lcCommandLineComment = lcCommandLineComment + " where qgs.groupx is not null ";
@@ -141,8 +141,8 @@ namespace symphony
                         lcCommandLineComment = lcCommandLineComment + " and adde.updatedd >= To_date('" + tdStartdate.ToString("MM/dd/yyy") + "','mm/dd/yyyy')";
                         lcCommandLineComment = lcCommandLineComment + " and adde.updatedd <= To_date('" + tdEnddate.ToString("MM/dd/yyy") + "','mm/dd/yyyy')";
                     }
+                    lcCommandLineComment = lcCommandLineComment + " union ";
                 }
-                lcCommandLineComment = lcCommandLineComment + " union ";
                 lcCommandLineComment = lcCommandLineComment + " select distinct ";
                 if (string.IsNullOrEmpty(tcFirmfilter))
                 {
@@ -156,7 +156,7 @@ namespace symphony
                     lcCommandLineComment = lcCommandLineComment + " concat(t.clientqg.field2,'" + tcFirmfilter.Replace(@"'", "''") + "') FIELD1, ";
                     lcCommandLineComment = lcCommandLineComment + " concat(t.clientqg.field3,'" + tcFirmfilter.Replace(@"'", "''") + "') FIELD2, ";
                 }
-                lcCommandLineComment = lcCommandLineComment + " '01' type, ";
+                lcCommandLineComment = lcCommandLineComment + " '01' as type, ";
                 lcCommandLineComment = lcCommandLineComment + " t.clientqg.moretext1 subtype, ";
                 lcCommandLineComment = lcCommandLineComment + " t.clientqg.moretext2 name_first, ";
                 lcCommandLineComment = lcCommandLineComment + " t.clientqg.moretext3 name_mi, ";
@@ -194,7 +194,7 @@ namespace symphony
                 lcCommandLineComment = lcCommandLineComment + " select qgs.name qgName, ";
                 lcCommandLineComment = lcCommandLineComment + " adde.name addeName ";
                 lcCommandLineComment = lcCommandLineComment + " from ";
-                lcCommandLineComment = lcCommandLineComment + " (select cast(c.name as varchar(130)) groupx from spechead b cross join client c where b.uniquehead = c.cspechead ";
+                lcCommandLineComment = lcCommandLineComment + " (select cast(c.name as varchar(130)) groupx, c.name from spechead b cross join client c where b.uniquehead = c.cspechead ";
                 lcCommandLineComment = lcCommandLineComment + " and b.childgift = 0 and b.subslookup = 1) qgs ";
                 lcCommandLineComment = lcCommandLineComment + " join client adde on(qgs.groupx = adde.name) ";
                 lcCommandLineComment = lcCommandLineComment + " where qgs.groupx is not null";
@@ -203,7 +203,7 @@ namespace symphony
                     lcCommandLineComment = lcCommandLineComment + " and adde.name is not null ";
                     lcCommandLineComment = lcCommandLineComment + " and adde.usernumber is not null ";
                 }
-                lcCommandLineComment = lcCommandLineComment + " ) backupp on (md5(t.clientqg.moretext5) = md5(adde.name)) ";
+                lcCommandLineComment = lcCommandLineComment + " ) backupp on (md5(t.clientqg.moretext5) = md5(adde.name)) where 1 = 1 ";
 
                 lcCommandLineComment = lcCommandLineComment + lcClientwhere;
                 if (tnEntireclient == 0)
