@@ -36,7 +36,7 @@ namespace symphony
                 }
             }
             StreamWriter product = null;
-            string lcCommandLineComment = string.Empty;
+            string lcCommandtext = string.Empty;
             string lcFilepath, lcClientwhere, lcFilename;
             DataTable loDatatable;
 
@@ -73,7 +73,7 @@ namespace symphony
                         }
 
                         loLdcommon.gcErrormessage = "Could not create directory: " + lcFilepath + ".Operation aborted.";
-                        loLdcommon.WriteToErrorLog(System.Reflection.MethodInfo.GetCurrentMethod().Name, tpException.StackTrace, loLdcommon.gcErrormessage, "", "", lcCommandLineComment);
+                        loLdcommon.WriteToErrorLog(System.Reflection.MethodInfo.GetCurrentMethod().Name, tpException.StackTrace, loLdcommon.gcErrormessage, "", "", lcCommandtext);
                         if (loLdcommon.gcConn.State == ConnectionState.Open)
                         {
                             loLdcommon.gcConn.Close();
@@ -97,137 +97,137 @@ namespace symphony
 
                 loDatatable = new DataTable();
                 //--Client entire or with certain name filter--------
-                lcCommandLineComment = lcCommandLineComment + "/* Export ClientQG */";
+                lcCommandtext = lcCommandtext + "/* Export ClientQG */";
                 if (tnOnlymodified == 1)
                 {
-                    lcCommandLineComment = lcCommandLineComment + "/* Modified */";
-                    lcCommandLineComment = lcCommandLineComment + " select qgs.name CODE, make_rule_001 FIELD1, make_rule_002 FIELD2, '01' as type, '003' subtype, ";
-                    lcCommandLineComment = lcCommandLineComment + " '' name_first, ";
-                    lcCommandLineComment = lcCommandLineComment + " '' name_mi, ";
-                    lcCommandLineComment = lcCommandLineComment + " '' name_last, ";
+                    lcCommandtext = lcCommandtext + "/* Modified */";
+                    lcCommandtext = lcCommandtext + " select qgs.name CODE, make_rule_001 FIELD1, make_rule_002 FIELD2, '01' as type, '003' subtype, ";
+                    lcCommandtext = lcCommandtext + " '' name_first, ";
+                    lcCommandtext = lcCommandtext + " '' name_mi, ";
+                    lcCommandtext = lcCommandtext + " '' name_last, ";
                     if (string.IsNullOrEmpty(tcFirmfilter))
                     {
-                        lcCommandLineComment = lcCommandLineComment + " concat(concat('', qgs.groupx),'" + loLdcommon.gcFirmnumber + "') address_line, ";
+                        lcCommandtext = lcCommandtext + " concat(concat('', qgs.groupx),'" + loLdcommon.gcFirmnumber + "') address_line, ";
                     }
                     else
                     {
-                        lcCommandLineComment = lcCommandLineComment + " concat(concat('', qgs.groupx),'" + tcFirmfilter.Replace(@"'", "''") + "') address_line, ";
+                        lcCommandtext = lcCommandtext + " concat(concat('', qgs.groupx),'" + tcFirmfilter.Replace(@"'", "''") + "') address_line, ";
                     }
-                    lcCommandLineComment = lcCommandLineComment + " '' address_city, ";
-                    lcCommandLineComment = lcCommandLineComment + " '' address_state, ";
-                    lcCommandLineComment = lcCommandLineComment + " '' address_postal_code, ";
-                    lcCommandLineComment = lcCommandLineComment + " retailqg email_account_id, ";
-                    lcCommandLineComment = lcCommandLineComment + " retailqg work_phone, ";
-                    lcCommandLineComment = lcCommandLineComment + " retailqg mobile_phone, ";
-                    lcCommandLineComment = lcCommandLineComment + " 'EQ' party_identifier, ";
-                    lcCommandLineComment = lcCommandLineComment + " qgs.name client_number, ";
-                    lcCommandLineComment = lcCommandLineComment + " qgs.weburl website_url, ";
-                    lcCommandLineComment = lcCommandLineComment + " qgs.personexternal external_id, ";
-                    lcCommandLineComment = lcCommandLineComment + " case when qgs.personexternal = '005' then adde.usernumber else '' end person_contact_association, ";
+                    lcCommandtext = lcCommandtext + " '' address_city, ";
+                    lcCommandtext = lcCommandtext + " '' address_state, ";
+                    lcCommandtext = lcCommandtext + " '' address_postal_code, ";
+                    lcCommandtext = lcCommandtext + " retailqg email_account_id, ";
+                    lcCommandtext = lcCommandtext + " retailqg work_phone, ";
+                    lcCommandtext = lcCommandtext + " retailqg mobile_phone, ";
+                    lcCommandtext = lcCommandtext + " 'EQ' party_identifier, ";
+                    lcCommandtext = lcCommandtext + " qgs.name client_number, ";
+                    lcCommandtext = lcCommandtext + " qgs.weburl website_url, ";
+                    lcCommandtext = lcCommandtext + " qgs.personexternal external_id, ";
+                    lcCommandtext = lcCommandtext + " case when qgs.personexternal = '005' then adde.usernumber else '' end person_contact_association, ";
                     if (string.IsNullOrEmpty(tcFirmfilter))
                     {
-                        lcCommandLineComment = lcCommandLineComment + " upper(qgs.name) || '" + loLdcommon.gcFirmnumber + "' org_name ";
+                        lcCommandtext = lcCommandtext + " upper(qgs.name) || '" + loLdcommon.gcFirmnumber + "' org_name ";
                     }
                     else
                     {
-                        lcCommandLineComment = lcCommandLineComment + " upper(qgs.name) || '" + tcFirmfilter.Replace(@"'", "''") + "' org_name ";
+                        lcCommandtext = lcCommandtext + " upper(qgs.name) || '" + tcFirmfilter.Replace(@"'", "''") + "' org_name ";
                     }
-                    lcCommandLineComment = lcCommandLineComment + " from(select cast(c.name as varchar(130)) groupx, c.name, c.weburl, c.personexternal from spechead b cross join client c where b.uniquehead = c.cspechead and b.childgift = 0 and b.subslookup = 1) qgs ";
-                    lcCommandLineComment = lcCommandLineComment + " join client adde on(qgs.groupx = adde.name) ";
-                    lcCommandLineComment = lcCommandLineComment + " left join retailqg on(qgs.name = retailqg.code) ";
-                    lcCommandLineComment = lcCommandLineComment + " where qgs.groupx is not null ";
+                    lcCommandtext = lcCommandtext + " from(select cast(c.name as varchar(130)) groupx, c.name, c.weburl, c.personexternal from spechead b cross join client c where b.uniquehead = c.cspechead and b.childgift = 0 and b.subslookup = 1) qgs ";
+                    lcCommandtext = lcCommandtext + " join client adde on(qgs.groupx = adde.name) ";
+                    lcCommandtext = lcCommandtext + " left join retailqg on(qgs.name = retailqg.code) ";
+                    lcCommandtext = lcCommandtext + " where qgs.groupx is not null ";
                     if (tnTimeselection == 1 && tnOnlymodified == 1)
                     {
-                        lcCommandLineComment = lcCommandLineComment + " and adde.updatedd >= To_date('" + tdStartdate.ToString("MM/dd/yyy") + "','mm/dd/yyyy')";
-                        lcCommandLineComment = lcCommandLineComment + " and adde.updatedd <= To_date('" + tdEnddate.ToString("MM/dd/yyy") + "','mm/dd/yyyy')";
+                        lcCommandtext = lcCommandtext + " and adde.updatedd >= To_date('" + tdStartdate.ToString("MM/dd/yyy") + "','mm/dd/yyyy')";
+                        lcCommandtext = lcCommandtext + " and adde.updatedd <= To_date('" + tdEnddate.ToString("MM/dd/yyy") + "','mm/dd/yyyy')";
                     }
-                    lcCommandLineComment = lcCommandLineComment + " union ";
+                    lcCommandtext = lcCommandtext + " union ";
                 }
-                lcCommandLineComment = lcCommandLineComment + " select distinct ";
+                lcCommandtext = lcCommandtext + " select distinct ";
                 if (string.IsNullOrEmpty(tcFirmfilter))
                 {
-                    lcCommandLineComment = lcCommandLineComment + " concat(t.clientqg.field1,'" + loLdcommon.gcFirmnumber + "') CODE, ";
-                    lcCommandLineComment = lcCommandLineComment + " concat(t.clientqg.field2,'" + loLdcommon.gcFirmnumber + "') FIELD1, ";
-                    lcCommandLineComment = lcCommandLineComment + " concat(t.clientqg.field3,'" + loLdcommon.gcFirmnumber + "') FIELD2, ";
+                    lcCommandtext = lcCommandtext + " concat(t.clientqg.field1,'" + loLdcommon.gcFirmnumber + "') CODE, ";
+                    lcCommandtext = lcCommandtext + " concat(t.clientqg.field2,'" + loLdcommon.gcFirmnumber + "') FIELD1, ";
+                    lcCommandtext = lcCommandtext + " concat(t.clientqg.field3,'" + loLdcommon.gcFirmnumber + "') FIELD2, ";
                 }
                 else
                 {
-                    lcCommandLineComment = lcCommandLineComment + " concat(t.clientqg.field1, '" + tcFirmfilter.Replace(@"'", "''") + "') CODE, ";
-                    lcCommandLineComment = lcCommandLineComment + " concat(t.clientqg.field2,'" + tcFirmfilter.Replace(@"'", "''") + "') FIELD1, ";
-                    lcCommandLineComment = lcCommandLineComment + " concat(t.clientqg.field3,'" + tcFirmfilter.Replace(@"'", "''") + "') FIELD2, ";
+                    lcCommandtext = lcCommandtext + " concat(t.clientqg.field1, '" + tcFirmfilter.Replace(@"'", "''") + "') CODE, ";
+                    lcCommandtext = lcCommandtext + " concat(t.clientqg.field2,'" + tcFirmfilter.Replace(@"'", "''") + "') FIELD1, ";
+                    lcCommandtext = lcCommandtext + " concat(t.clientqg.field3,'" + tcFirmfilter.Replace(@"'", "''") + "') FIELD2, ";
                 }
-                lcCommandLineComment = lcCommandLineComment + " '01' as type, ";
-                lcCommandLineComment = lcCommandLineComment + " t.clientqg.moretext1 subtype, ";
-                lcCommandLineComment = lcCommandLineComment + " t.clientqg.moretext2 name_first, ";
-                lcCommandLineComment = lcCommandLineComment + " t.clientqg.moretext3 name_mi, ";
-                lcCommandLineComment = lcCommandLineComment + " t.clientqg.moretext4 name_last, ";
+                lcCommandtext = lcCommandtext + " '01' as type, ";
+                lcCommandtext = lcCommandtext + " t.clientqg.moretext1 subtype, ";
+                lcCommandtext = lcCommandtext + " t.clientqg.moretext2 name_first, ";
+                lcCommandtext = lcCommandtext + " t.clientqg.moretext3 name_mi, ";
+                lcCommandtext = lcCommandtext + " t.clientqg.moretext4 name_last, ";
                 if (string.IsNullOrEmpty(tcFirmfilter))
                 {
-                    lcCommandLineComment = lcCommandLineComment + " concat(t.clientqg.attention,'" + loLdcommon.gcFirmnumber + "') address_line, ";
+                    lcCommandtext = lcCommandtext + " concat(t.clientqg.attention,'" + loLdcommon.gcFirmnumber + "') address_line, ";
                 }
                 else
                 {
-                    lcCommandLineComment = lcCommandLineComment + " concat(t.clientqg.attention,'" + tcFirmfilter.Replace(@"'", "''") + "') address_line, ";
+                    lcCommandtext = lcCommandtext + " concat(t.clientqg.attention,'" + tcFirmfilter.Replace(@"'", "''") + "') address_line, ";
                 }
-                lcCommandLineComment = lcCommandLineComment + " t.clientqg.note address_city, ";
-                lcCommandLineComment = lcCommandLineComment + " t.clientqg.mFdate address_state, ";
-                lcCommandLineComment = lcCommandLineComment + " t.clientqg.instruct address_postal_code, ";
-                lcCommandLineComment = lcCommandLineComment + " t.clientqg.code email_account_id, ";
-                lcCommandLineComment = lcCommandLineComment + " t.clientqg.waddress work_phone, ";
-                lcCommandLineComment = lcCommandLineComment + " t.clientqg.ipaddress mobile_phone, ";
-                lcCommandLineComment = lcCommandLineComment + " t.clientqg.uniqnumb party_identifier, ";
-                lcCommandLineComment = lcCommandLineComment + " t.clientqg.name client_number, ";
-                lcCommandLineComment = lcCommandLineComment + " t.clientqg.fax website_url, ";
-                lcCommandLineComment = lcCommandLineComment + " t.clientqg.boardno external_id, ";
-                lcCommandLineComment = lcCommandLineComment + " case when t.clientqg.boardno = '005' then adde.usernumber else '' end person_contact_association, ";
+                lcCommandtext = lcCommandtext + " t.clientqg.note address_city, ";
+                lcCommandtext = lcCommandtext + " t.clientqg.mFdate address_state, ";
+                lcCommandtext = lcCommandtext + " t.clientqg.instruct address_postal_code, ";
+                lcCommandtext = lcCommandtext + " t.clientqg.code email_account_id, ";
+                lcCommandtext = lcCommandtext + " t.clientqg.waddress work_phone, ";
+                lcCommandtext = lcCommandtext + " t.clientqg.ipaddress mobile_phone, ";
+                lcCommandtext = lcCommandtext + " t.clientqg.uniqnumb party_identifier, ";
+                lcCommandtext = lcCommandtext + " t.clientqg.name client_number, ";
+                lcCommandtext = lcCommandtext + " t.clientqg.fax website_url, ";
+                lcCommandtext = lcCommandtext + " t.clientqg.boardno external_id, ";
+                lcCommandtext = lcCommandtext + " case when t.clientqg.boardno = '005' then adde.usernumber else '' end person_contact_association, ";
                 if (string.IsNullOrEmpty(tcFirmfilter))
                 {
-                    lcCommandLineComment = lcCommandLineComment + " concat(clientqg.moretext5,'" + loLdcommon.gcFirmnumber + "') org_name ";
+                    lcCommandtext = lcCommandtext + " concat(clientqg.moretext5,'" + loLdcommon.gcFirmnumber + "') org_name ";
                 }
                 else
                 {
-                    lcCommandLineComment = lcCommandLineComment + " concat(clientqg.moretext5,'" + tcFirmfilter.Replace(@"'", "''") + "') org_name ";
+                    lcCommandtext = lcCommandtext + " concat(clientqg.moretext5,'" + tcFirmfilter.Replace(@"'", "''") + "') org_name ";
                 }
-                lcCommandLineComment = lcCommandLineComment + " from clientqg t ";
-                lcCommandLineComment = lcCommandLineComment + " left join client adde on(md5(t.clientqg.moretext5) = md5(adde.name)) ";
-                lcCommandLineComment = lcCommandLineComment + " left join ( ";
-                lcCommandLineComment = lcCommandLineComment + " select qgs.name qgName, ";
-                lcCommandLineComment = lcCommandLineComment + " adde.name addeName ";
-                lcCommandLineComment = lcCommandLineComment + " from ";
-                lcCommandLineComment = lcCommandLineComment + " (select cast(c.name as varchar(130)) groupx, c.name from spechead b cross join client c where b.uniquehead = c.cspechead ";
-                lcCommandLineComment = lcCommandLineComment + " and b.childgift = 0 and b.subslookup = 1) qgs ";
-                lcCommandLineComment = lcCommandLineComment + " join client adde on(qgs.groupx = adde.name) ";
-                lcCommandLineComment = lcCommandLineComment + " where qgs.groupx is not null";
+                lcCommandtext = lcCommandtext + " from clientqg t ";
+                lcCommandtext = lcCommandtext + " left join client adde on(md5(t.clientqg.moretext5) = md5(adde.name)) ";
+                lcCommandtext = lcCommandtext + " left join ( ";
+                lcCommandtext = lcCommandtext + " select qgs.name qgName, ";
+                lcCommandtext = lcCommandtext + " adde.name addeName ";
+                lcCommandtext = lcCommandtext + " from ";
+                lcCommandtext = lcCommandtext + " (select cast(c.name as varchar(130)) groupx, c.name from spechead b cross join client c where b.uniquehead = c.cspechead ";
+                lcCommandtext = lcCommandtext + " and b.childgift = 0 and b.subslookup = 1) qgs ";
+                lcCommandtext = lcCommandtext + " join client adde on(qgs.groupx = adde.name) ";
+                lcCommandtext = lcCommandtext + " where qgs.groupx is not null";
                 if (tnOnlymodified == 1)
                 {
-                    lcCommandLineComment = lcCommandLineComment + " and adde.name is not null ";
-                    lcCommandLineComment = lcCommandLineComment + " and adde.usernumber is not null ";
+                    lcCommandtext = lcCommandtext + " and adde.name is not null ";
+                    lcCommandtext = lcCommandtext + " and adde.usernumber is not null ";
                 }
-                lcCommandLineComment = lcCommandLineComment + " ) backupp on (md5(t.clientqg.moretext5) = md5(adde.name)) where 1 = 1 ";
+                lcCommandtext = lcCommandtext + " ) backupp on (md5(t.clientqg.moretext5) = md5(adde.name)) where 1 = 1 ";
 
-                lcCommandLineComment = lcCommandLineComment + lcClientwhere;
+                lcCommandtext = lcCommandtext + lcClientwhere;
                 if (tnEntireclient == 0)
                 {
-                    lcCommandLineComment = lcCommandLineComment + " and t.clientqg.name like :clientlike ";
+                    lcCommandtext = lcCommandtext + " and t.clientqg.name like :clientlike ";
                 }
                 if (string.IsNullOrEmpty(tcFirmfilter))
                 {
-                    lcCommandLineComment = lcCommandLineComment + " and t.clientqg.firmnumber = '" + loLdcommon.gcFirmnumber + "' ";
+                    lcCommandtext = lcCommandtext + " and t.clientqg.firmnumber = '" + loLdcommon.gcFirmnumber + "' ";
                 }
                 else
                 {
-                    lcCommandLineComment = lcCommandLineComment + " and t.clientqg.firmnumber = '" + tcFirmfilter.Replace(@"'", "''") + "' ";
+                    lcCommandtext = lcCommandtext + " and t.clientqg.firmnumber = '" + tcFirmfilter.Replace(@"'", "''") + "' ";
                 }
                 if (tnOnlyactiveclient == 1)
                 {
-                    lcCommandLineComment = lcCommandLineComment + " and t.clientqg.active = 1 ";
+                    lcCommandtext = lcCommandtext + " and t.clientqg.active = 1 ";
                 }
-                lcCommandLineComment = lcCommandLineComment + " group by code, t.clientqg.field1, t.clientqg.field2, t.clientqg.field3, t.clientqg.moretext1 ";
-                lcCommandLineComment = lcCommandLineComment + " ,t.clientqg.moretext2,t.clientqg.moretext3,t.clientqg.moretext4, t.clientqg.moretext5, t.clientqg.attention,t.clientqg.note ";
-                lcCommandLineComment = lcCommandLineComment + " ,t.clientqg.mFdate, t.clientqg.instruct, t.clientqg.code, t.clientqg.waddress, t.clientqg.ipaddress, t.clientqg.uniqnumb, t.clientqg.name ";
-                lcCommandLineComment = lcCommandLineComment + " ,t.clientqg.fax, t.clientqg.boardno, t.clientqg.phoneadd, adde.usernumber ";
+                lcCommandtext = lcCommandtext + " group by code, t.clientqg.field1, t.clientqg.field2, t.clientqg.field3, t.clientqg.moretext1 ";
+                lcCommandtext = lcCommandtext + " ,t.clientqg.moretext2,t.clientqg.moretext3,t.clientqg.moretext4, t.clientqg.moretext5, t.clientqg.attention,t.clientqg.note ";
+                lcCommandtext = lcCommandtext + " ,t.clientqg.mFdate, t.clientqg.instruct, t.clientqg.code, t.clientqg.waddress, t.clientqg.ipaddress, t.clientqg.uniqnumb, t.clientqg.name ";
+                lcCommandtext = lcCommandtext + " ,t.clientqg.fax, t.clientqg.boardno, t.clientqg.phoneadd, adde.usernumber ";
 
-                OracleCommand loCommand = new OracleCommand(lcCommandLineComment, loLdcommon.gcConn);
+                OracleCommand loCommand = new OracleCommand(lcCommandtext, loLdcommon.gcConn);
                 if (tnEntireclient == 0)
                 {
                     loCommand.Parameters.Add(new OracleParameter("clientlike", (object)tcClientlike ?? DBNull.Value));
@@ -295,7 +295,7 @@ namespace symphony
                 {
                     loLdcommon.gcConn.Close();
                 }
-                lcCommandLineComment = null;
+                lcCommandtext = null;
                 return loDatatable;
             }
             catch (Exception tpException)
@@ -311,7 +311,7 @@ namespace symphony
                 loLdcommon.gcErrormessage = "Program error:" + tpException.Message + System.Environment.NewLine
                             + "Sub Routine:" + System.Reflection.MethodBase.GetCurrentMethod().Name
                             + "Line of Code:" + lnLineOfError.ToString();
-                loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, tpException.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcCommandLineComment);
+                loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, tpException.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcCommandtext);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
