@@ -233,7 +233,7 @@ namespace symphony
                     loCommand.Parameters.Add(new OracleParameter("clientlike", (object)tcClientlike ?? DBNull.Value));
                 }
                 loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
-                int retval = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
 
                 product = new StreamWriter(lcFilename);
 
@@ -286,7 +286,7 @@ namespace symphony
                 if (product != null) { product.Dispose(); }
                 product = null;
                 tcProductfile = lcFilename;
-                loLdcommon.setUserImportFilesstat(DateTime.Now, "client", lcFilename.Trim() + "," + tcVersionnumber.Trim(), "", "", 0, (long)lnRowCount,
+                loLdcommon.setUserImportFilesstat(DateTime.Now, "client", lcFilename.Trim() + "," + tcVersionnumber.Trim(), "", "", 0, lnRowCount,
                 lnRowsSoFar, new FileInfo(lcFilename).Length,
                 File.GetLastWriteTime(lcFilename), 0, 0.00);
                 loLdcommon.gcErrormessage = "Extract of  " + loDatatable.Rows.Count;
